@@ -1,0 +1,4 @@
+namespace Configurator.BL.Services.TaskManager {
+    internal class ComandManager {
+    }
+}
