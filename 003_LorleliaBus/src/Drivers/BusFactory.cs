@@ -24,13 +24,13 @@ public class BusFactory
     private static BusFactory? _factory { get; set; }
     public static BusFactory Singleton => _factory ?? (_factory = new BusFactory());
     /// <summary>
-    /// Only the first call to create the factory fills Converters; if Singleton created it first,
-    /// Converters stays null. The type argument C is not used.
+    /// The first call fills Converters, also when Singleton created the factory before. The type
+    /// argument C is not used.
     /// </summary>
     public static BusFactory GetInstanse<C>() where C : IConverter
     {
-        if (_factory != null) return _factory;
-        _factory = new BusFactory();
+        if (_factory?.Converters != null) return _factory;
+        _factory ??= new BusFactory();
 
         var converterType = typeof(IConverter);
         // Collects every class in this assembly that implements IConverter.

@@ -2,9 +2,9 @@ using System.Text;
 
 namespace Lorlelia.Bus.Helpers;
 
-public class HexHelper
+public static class HexHelper
 {
-    public static string ByteArrayToString(byte[] ba, int len = -1)
+    public static string ByteArrayToString(this byte[] ba, int len = -1)
     {
         return ByteArrayToString(ba, 0, len);
     }

@@ -1,7 +1,6 @@
 using Lorlelia.Bus.Drivers.Interfaces;
 using Lorlelia.Bus.Helpers;
 using Lorlelia.Bus.Models;
-using Lorlelia.Bus.Protocol.Mercury.Devices;
 using Lorlelia.Bus.TL;
 using Microsoft.Extensions.Logging;
 

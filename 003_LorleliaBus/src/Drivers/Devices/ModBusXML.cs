@@ -1,6 +1,5 @@
 using Lorlelia.Bus.Drivers.Devices.ModBusXml.Interfaces;
 using Lorlelia.Bus.Drivers.Interfaces;
-using Lorlelia.Bus.Protocol.Modbus;
 using Lorlelia.Bus.TL;
 using Microsoft.Extensions.Logging;
 

@@ -3,7 +3,6 @@ using Configurator.Infrastructure.Models.AdapterConfigurator;
 using Configurator.Infrastructure.Interfaces;
 using System.Threading.Tasks;
 using Lorlelia.Bus.TL;
-using Lorlelia.Bus.TL.Interfaces;
 using Configurator.Infrastructure.Enums;
 
 namespace Configurator.BL.Services;

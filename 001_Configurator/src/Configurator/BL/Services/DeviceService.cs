@@ -6,7 +6,6 @@ using Configurator.Infrastructure.Enums;
 using Configurator.Infrastructure.Exceptions;
 using Configurator.Infrastructure.Helpers;
 using Configurator.Infrastructure.Interfaces;
-using Configurator.Infrastructure.Interfaces.TypeMeta;
 using Configurator.Infrastructure.Models;
 using Configurator.Infrastructure.Models.Port;
 using Configurator.Infrastructure.Models.TypeMeta;

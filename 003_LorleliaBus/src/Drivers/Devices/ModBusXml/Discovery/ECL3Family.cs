@@ -5,7 +5,6 @@ using Lorlelia.Bus.Drivers._Interfaces;
 using Lorlelia.Bus.Drivers.Devices.ModBusXml.Interfaces;
 using Lorlelia.Bus.Drivers.Devices.ModBusXml.Models;
 using Lorlelia.Bus.Drivers.Interfaces;
-using Lorlelia.Bus.Drivers.Params;
 using Lorlelia.Bus.Helpers;
 using Lorlelia.Bus.Models;
 using Lorlelia.Bus.Models.Params;

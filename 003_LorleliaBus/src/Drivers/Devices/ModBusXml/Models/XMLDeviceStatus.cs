@@ -1,0 +1,9 @@
+namespace Lorlelia.Bus.Drivers.Devices.ModBusXml.Models;
+
+public enum XMLDeviceStatus
+{
+    Online,
+    Offline,
+    NoXMLFile,
+    Error
+}

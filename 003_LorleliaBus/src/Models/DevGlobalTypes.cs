@@ -1,0 +1,8 @@
+namespace Lorlelia.Bus.Models;
+
+public enum DevGlobalTypes
+{
+    Unknown,
+    Meter,
+    Controller
+}
