@@ -30,23 +30,36 @@ services.UseConfiguratorBL();
 var devices = services.GetRequiredService<IDeviceService>();
 var alarms = services.GetRequiredService<IAlarmService>();
 var secure = services.GetRequiredService<ISecureService>();
-var json = new JsonSerializerOptions { Converters = { new JsonStringEnumConverter() } };
+var json = new JsonSerializerOptions { Converters = { new JsonStringEnumConverter() }, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 void Print(object o) => Console.WriteLine(JsonSerializer.Serialize(o, json));
 
 devices.ScanEvent += (_, e) => Print(new { ScanEvent = e });
 devices.DisconnectEvent += (_, _) => Console.WriteLine("DisconnectEvent");
 alarms.OnUpdateAlarms += (_, e) => Print(new { OnUpdateAlarms = e });
 
+// The commands are read on the main thread and each waited for there, so that reading the input
+// holds no thread of the pool that the scheduler and the bus work on.
 string line;
 while ((line = Console.ReadLine()) != null && line.Trim() != "exit")
 {
     var a = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
     if (a.Length == 0) continue;
-    string Arg(int i) => i < a.Length ? a[i] : throw new ArgumentException($"{a[0]}: missing argument {i}");
-    string[] Rest(int i) => a.Skip(i).ToArray();
     try
     {
-        object result = a[0] switch
+        Print(Execute(a).GetAwaiter().GetResult());
+    }
+    catch (Exception e)
+    {
+        Console.WriteLine((e is AggregateException ? e.InnerException : e).Message);
+    }
+}
+
+async Task<object> Execute(string[] a)
+{
+    string Arg(int i) => i < a.Length ? a[i] : throw new ArgumentException($"{a[0]}: missing argument {i}");
+    string[] Rest(int i) => a.Skip(i).ToArray();
+    {
+        return a[0] switch
         {
             "ports" => await devices.GetPortOptions(),
             "port" => await SetPort(),
@@ -87,11 +100,6 @@ while ((line = Console.ReadLine()) != null && line.Trim() != "exit")
             "io" => await services.GetRequiredService<IIOService>().GetIOs(Arg(1)),
             _ => throw new ArgumentException($"unknown command: {a[0]}")
         };
-        Print(result);
-    }
-    catch (Exception e)
-    {
-        Console.WriteLine((e is AggregateException ? e.InnerException : e).Message);
     }
 
     async Task<object> SetPort()

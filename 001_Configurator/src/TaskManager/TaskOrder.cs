@@ -96,7 +96,7 @@ public class TaskOrder : ITaskOrder, IDisposable
         // task is considered at once; the loop is started only when no token source exists.
         if (_cts != null)
             _cts.Cancel();
-        else
+        else if (Interlocked.CompareExchange(ref _cts, new CancellationTokenSource(), null) == null)
             Task.Run(Loop);
 
         return Task.CompletedTask;
@@ -166,10 +166,6 @@ public class TaskOrder : ITaskOrder, IDisposable
 
     private async Task Loop()
     {
-        // IsActive becomes true only once this assignment runs on the background task, so a second
-        // Run right after the first may start another loop.
-        _cts = new CancellationTokenSource();
-
         // Dispose sets _tasks to null, which ends this loop.
         while (_tasks != null)
         {

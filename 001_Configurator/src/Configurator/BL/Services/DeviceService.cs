@@ -170,6 +170,7 @@ namespace Configurator.BL.Services
             // A fresh task order is created per port, so tasks queued on an earlier port do not
             // carry over.
             _portOrder = new TaskOrder(ORDER_CICLE);
+            _portOrder.SetAgregator(new ReadAggregation(), true);
             return Task.CompletedTask;
         }
 
@@ -277,7 +278,7 @@ namespace Configurator.BL.Services
             {
                 "Online" => "1",
                 "Error" => "4",
-                "NoXML" => "3",
+                "NoXMLFile" => "3",
                 "Offline" => "0",
                 _ => "0",
             };
