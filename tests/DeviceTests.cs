@@ -182,3 +182,72 @@ public class DeviceTests : IDisposable
         Assert.Equal(DateTime.Now.Year % 100, _g.Devices[1].Regs[65512]);
     }
 }
+
+public class AlarmAndAdapterTests
+{
+    [Fact]
+    public async Task C10_AlarmRegisterSetShowsAsAlarm_ClearedGoes_SecondDeviceRefused()
+    {
+        App.Reset();
+        App.PutArchive(Path.Combine(DefaultSettings.GetDefaultArcDir(), "ECL-3R"));
+        using var g = StandIn.Start(1, 3);
+        using var sp = (ServiceProvider)App.Compose().UseConfiguratorBL();
+        var devices = sp.GetRequiredService<IDeviceService>();
+        var alarms = sp.GetRequiredService<IAlarmService>();
+        await devices.SetPort(new PortModel<NetPortArgs> { args = new() { host = "127.0.0.1", port = g.Port } });
+        await devices.GetInfoDevices(1, 3, default);
+        var updates = new System.Collections.Concurrent.ConcurrentQueue<Configurator.Infrastructure.Models.Alarms.AlarmEventArgs>();
+        alarms.OnUpdateAlarms += (_, e) => updates.Enqueue(e);
+
+        Assert.True(await alarms.StartAlarm("1:" + App.Sys));
+        Assert.False(await alarms.StartAlarm("3:ECL-3R-020101_0105"));
+        g.Devices[1].Regs[200] = 1;
+        for (int i = 0; i < 40 && (await alarms.GetAlarms()).Length == 0; i++) await Task.Delay(100);
+        var alarm = (await alarms.GetAlarms()).Single();
+        Assert.Equal(("2_1_Alarm", "Flow sensor fault", "1"), (alarm.Id, alarm.Name, alarm.Value));
+        Assert.Contains(updates, u => u.Device == "1:" + App.Sys && u.Alarms.Length == 1);
+
+        g.Devices[1].Regs[200] = 0;
+        for (int i = 0; i < 40 && (await alarms.GetAlarms()).Length != 0; i++) await Task.Delay(100);
+        Assert.Empty(await alarms.GetAlarms());
+        Assert.True(await alarms.ClearAlarms("1:" + App.Sys));
+        Assert.Null(alarms.CurrentDevice());
+    }
+
+    [Fact]
+    public async Task C12_AdapterWifi_SetThenGet_AdapterDownGivesStoredValues()
+    {
+        App.Reset();
+        var g = StandIn.Start(1);
+        Environment.SetEnvironmentVariable(ElfinPort.ADDRESS_ENV, "127.0.0.1:" + g.Port);
+        using var sp = App.Compose();
+        var adapter = sp.GetRequiredService<IAdapterConfigurator>();
+
+        var first = await adapter.GetWFSettings();
+        Assert.Equal((AdapterStatus.Connect, "Adapter", "12345678"), (first.Status, first.Ssid, first.Password));
+        var set = await adapter.SetWFSettings(new() { Ssid = "Home", Password = "secret,1" });
+        Assert.Equal(("Home", "secret,1"), (g.Ssid, g.Password));
+        Assert.Equal(("Home", "secret,1"), ((await adapter.GetWFSettings()).Ssid, set.Password));
+
+        g.Dispose();
+        var offline = await adapter.GetWFSettings();
+        Assert.Equal((AdapterStatus.NoConnect, "Home", "secret,1"), (offline.Status, offline.Ssid, offline.Password));
+        Assert.Equal("Home", (await adapter.SetWFSettings(new() { Ssid = "Other", Password = "x" })).Ssid);
+    }
+
+    [Fact]
+    public async Task C12_ElfinPort_SendsSerialSettings_ScanThroughAdapter()
+    {
+        App.Reset();
+        App.PutArchive(Path.Combine(DefaultSettings.GetDefaultArcDir(), "ECL-3R"));
+        using var g = StandIn.Start(1);
+        Environment.SetEnvironmentVariable(ElfinPort.ADDRESS_ENV, "127.0.0.1:" + g.Port);
+        using var sp = (ServiceProvider)App.Compose().UseConfiguratorBL();
+        var devices = sp.GetRequiredService<IDeviceService>();
+
+        await devices.SetPort(new PortModel<Configurator.Infrastructure.Models.Port.ElfinPortArgs> { args = new() { baudrate = 19200, parity = "8E1" } });
+
+        Assert.Equal("19200,8,1,EVEN,NFC", g.Uart);
+        Assert.Equal("1", (await devices.GetInfoDevices(1, 1, default)).Single().IsOnline);
+    }
+}

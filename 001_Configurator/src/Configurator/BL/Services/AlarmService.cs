@@ -71,8 +71,20 @@ class AlarmService : IAlarmService
         return true;
     }
 
+    /// <summary>
+    /// The alarm parameters read as other than "0" become the current device's alarms, replacing
+    /// the earlier ones.
+    /// </summary>
     internal void UpdateParams(string subName, IEnumerable<ValueParam> values, long time)
     {
+        var device = _current;
+        if (device == null)
+            return;
+        AlarmStore[device] = values
+            .Where(v => v.Value != "0")
+            .Select(v => new Alarm { Id = v.Id, Name = _alarmParams.FirstOrDefault(p => p.Id == v.Id)?.BrowseName, Value = v.Value, Time = v.Last_changed })
+            .ToList();
+        OnUpdateAlarms?.Invoke(this, new AlarmEventArgs { Device = device, Alarms = AlarmStore[device].Select(AlarmsMapper.Map).ToArray() });
     }
 
 
@@ -80,7 +92,7 @@ class AlarmService : IAlarmService
 
     private async Task<bool> SetAlarmParams(string devid)
     {
-        var alms = await _deviceService.GetMetaParams(devid);
+        var alms = await _deviceService.GetMetaParams(_deviceService.GetDeviceById(devid)?.DeviceSystem);
         if (alms == null)
             return false;
         // The "as" cast gives null for items that are not MetaParam, and reading IsAlarm on those
