@@ -92,6 +92,8 @@ public class BusTests
     {
         using var g = StandIn.Start(1);
         var factory = BusFactory.GetInstanse<IConverter>();
+        // Another test's configurator may have left its (disposed) logger factory on the shared factory.
+        factory.LoggerFactory = null;
         using var moxa = factory.GetConverter("moxa", $"Host=127.0.0.1;Port={g.Port}");
         Assert.IsType<Moxa>(moxa);
         Assert.True(moxa.Initialize());
