@@ -24,19 +24,3 @@ class MasterService : IMasterService
         return sections == null ? null : MasterMapper.Map(new XMLMaster { DeviceSystem = deviceSystem, Sections = sections });
     }
 }
-
-/// <summary>
-/// The IO table from the "_IOtable" part of a device system's description set.
-/// </summary>
-class IOService : IIOService
-{
-    private readonly IDriverStoreService _store;
-
-    public IOService(IDriverStoreService store)
-    {
-        _store = store;
-    }
-
-    public async Task<List<IODevice>> GetIOs(string deviceSystem) =>
-        (await _store.GetByDeviceSystem(deviceSystem) as LazyXML)?.IOs?.Select(MasterMapper.Map).ToList();
-}
