@@ -58,61 +58,53 @@ async Task<object> Execute(string[] a)
 {
     string Arg(int i) => i < a.Length ? a[i] : throw new ArgumentException($"{a[0]}: missing argument {i}");
     string[] Rest(int i) => a.Skip(i).ToArray();
+    return a[0] switch
     {
-        return a[0] switch
-        {
-            "ports" => await devices.GetPortOptions(),
-            "port" => await SetPort(),
-            "scan" => await devices.GetInfoDevices(int.Parse(Arg(1)), int.Parse(Arg(2)), CancellationToken.None),
-            "device" => devices.GetDeviceById(Arg(1)),
-            "systems" => await devices.GetDeviceSystemInfo(a.Length > 1 ? Enum.Parse<EnumStatus>(a[1], true) : default),
-            "meta" => await devices.GetMetaParams(Arg(1)),
-            "read" => await devices.GetValueParams(Arg(1), Rest(2)),
-            "write" => await devices.SetParamValue(Arg(1), new ValueParam { Id = Arg(2), Value = Arg(3) }),
-            "sub" => await Done(devices.StartRead(Arg(1), Arg(2), Rest(4), int.Parse(Arg(3)),
-                (name, values, time) => Print(new { sub = name, time, values }))),
-            "unsub" => await Done(devices.StopRead(a.Length > 1 ? a[1] : null)),
-            "funcs" => await devices.GetFuncList(Arg(1)),
-            "resetalarms" => await devices.ResetAlarms(Arg(1)),
-            "resetdefault" => await devices.ResetToDefault(Arg(1)),
-            "synctime" => await devices.SyncTime(Arg(1)),
-            "alarm" => Arg(1) switch
-            {
-                "start" => await alarms.StartAlarm(Arg(2)),
-                "stop" => await alarms.StopAlarm(Arg(2)),
-                "clear" => await alarms.ClearAlarms(Arg(2)),
-                _ => throw new ArgumentException($"alarm {a[1]}: use start, stop or clear")
-            },
-            "alarms" => new { device = alarms.CurrentDevice(), alarms = await alarms.GetAlarms() },
-            "store" => Arg(1) switch
-            {
-                "status" => await secure.CheckStorageStatusAsync(),
-                "list" => await secure.GetArchiveDataAsync(Arg(2)),
-                "update" => await secure.GetActualStoreList(Arg(2), Arg(3)),
-                "download" => await secure.DownloadArchiveAsync(Arg(2), a.Length > 3 ? a[3] : null),
-                "delete" => await secure.DeleteArchives(a.Length > 2 ? a[2] : null),
-                _ => throw new ArgumentException($"store {a[1]}: use status, list, update, download or delete")
-            },
-            "wifi" => a.Length > 1
-                ? await services.GetRequiredService<IAdapterConfigurator>().SetWFSettings(new WFConnectSettings { Ssid = Arg(1), Password = Arg(2) })
-                : await services.GetRequiredService<IAdapterConfigurator>().GetWFSettings(),
-            "master" => await services.GetRequiredService<IMasterService>().GetMaster(Arg(1)),
-            "io" => await services.GetRequiredService<IIOService>().GetIOs(Arg(1)),
-            _ => throw new ArgumentException($"unknown command: {a[0]}")
-        };
-    }
-
-    async Task<object> SetPort()
-    {
-        await (Arg(1) switch
+        "ports" => await devices.GetPortOptions(),
+        "port" => await Done(Arg(1) switch
         {
             "serial" => devices.SetPort(new PortModel<SerialPortArgs> { args = new() { port = Arg(2), baudrate = int.Parse(Arg(3)), parity = Arg(4) } }),
             "elfin" => devices.SetPort(new PortModel<ElfinPortArgs> { args = new() { baudrate = int.Parse(Arg(2)), parity = Arg(3) } }),
             "net" => devices.SetPort(new PortModel<NetPortArgs> { args = new() { host = Arg(2), port = int.Parse(Arg(3)) } }),
             _ => throw new ArgumentException($"port {a[1]}: use serial, elfin or net")
-        });
-        return true;
-    }
+        }),
+        "scan" => await devices.GetInfoDevices(int.Parse(Arg(1)), int.Parse(Arg(2)), CancellationToken.None),
+        "device" => devices.GetDeviceById(Arg(1)),
+        "systems" => await devices.GetDeviceSystemInfo(a.Length > 1 ? Enum.Parse<EnumStatus>(a[1], true) : default),
+        "meta" => await devices.GetMetaParams(Arg(1)),
+        "read" => await devices.GetValueParams(Arg(1), Rest(2)),
+        "write" => await devices.SetParamValue(Arg(1), new ValueParam { Id = Arg(2), Value = Arg(3) }),
+        "sub" => await Done(devices.StartRead(Arg(1), Arg(2), Rest(4), int.Parse(Arg(3)),
+            (name, values, time) => Print(new { sub = name, time, values }))),
+        "unsub" => await Done(devices.StopRead(a.Length > 1 ? a[1] : null)),
+        "funcs" => await devices.GetFuncList(Arg(1)),
+        "resetalarms" => await devices.ResetAlarms(Arg(1)),
+        "resetdefault" => await devices.ResetToDefault(Arg(1)),
+        "synctime" => await devices.SyncTime(Arg(1)),
+        "alarm" => Arg(1) switch
+        {
+            "start" => await alarms.StartAlarm(Arg(2)),
+            "stop" => await alarms.StopAlarm(Arg(2)),
+            "clear" => await alarms.ClearAlarms(Arg(2)),
+            _ => throw new ArgumentException($"alarm {a[1]}: use start, stop or clear")
+        },
+        "alarms" => new { device = alarms.CurrentDevice(), alarms = await alarms.GetAlarms() },
+        "store" => Arg(1) switch
+        {
+            "status" => await secure.CheckStorageStatusAsync(),
+            "list" => await secure.GetArchiveDataAsync(Arg(2)),
+            "update" => await secure.GetActualStoreList(Arg(2), Arg(3)),
+            "download" => await secure.DownloadArchiveAsync(Arg(2), a.Length > 3 ? a[3] : null),
+            "delete" => await secure.DeleteArchives(a.Length > 2 ? a[2] : null),
+            _ => throw new ArgumentException($"store {a[1]}: use status, list, update, download or delete")
+        },
+        "wifi" => a.Length > 1
+            ? await services.GetRequiredService<IAdapterConfigurator>().SetWFSettings(new WFConnectSettings { Ssid = Arg(1), Password = Arg(2) })
+            : await services.GetRequiredService<IAdapterConfigurator>().GetWFSettings(),
+        "master" => await services.GetRequiredService<IMasterService>().GetMaster(Arg(1)),
+        "io" => await services.GetRequiredService<IIOService>().GetIOs(Arg(1)),
+        _ => throw new ArgumentException($"unknown command: {a[0]}")
+    };
 }
 
 static async Task<object> Done(Task task)

@@ -1,40 +1,24 @@
 using Lorlelia.Bus.TL.Exceptions;
-using Microsoft.Extensions.Logging;
 
 namespace Lorlelia.Bus.TL;
 
 /// <summary>
 /// A local serial line (an RS485 adapter) through System.IO.Ports.
 /// </summary>
-public class SerialPort : IPort
+public class SerialPort : BPort
 {
-    private const int READ_TIMEOUT_MS = 20;
-
     private readonly SerialArgs _args;
     private System.IO.Ports.SerialPort _port;
-    private int _open;
-    private ILoggerFactory _loggerFactory;
-    private ILogger _logger;
 
     public SerialPort(SerialArgs args)
     {
         _args = args;
     }
 
-    public string Id => _args.PortName;
-    public bool IsOpen => _open == 1;
+    public override string Id => _args.PortName;
 
-    public ILoggerFactory LoggerFactory
+    protected override void OpenLink()
     {
-        get => _loggerFactory;
-        set => _logger = (_loggerFactory = value)?.CreateLogger(GetType());
-    }
-
-    public event EventHandler Closed;
-
-    public void Open()
-    {
-        if (IsOpen) return;
         var port = new System.IO.Ports.SerialPort(_args.PortName, _args.BaudRate,
             (System.IO.Ports.Parity)_args.Parity, _args.DataBits, (System.IO.Ports.StopBits)_args.StopBits)
         {
@@ -51,10 +35,14 @@ public class SerialPort : IPort
             throw new PortIOException($"{Id}: {e.Message}", e);
         }
         _port = port;
-        _open = 1;
     }
 
-    public void Send(byte[] bytes)
+    protected override void CloseLink()
+    {
+        try { _port?.Dispose(); } catch (IOException) { }
+    }
+
+    public override void Send(byte[] bytes)
     {
         CheckOpen();
         try
@@ -63,12 +51,11 @@ public class SerialPort : IPort
         }
         catch (Exception e) when (e is IOException or InvalidOperationException or System.TimeoutException)
         {
-            Close();
-            throw new PortIOException($"{Id}: {e.Message}", e);
+            throw Lost(e);
         }
     }
 
-    public int Read(byte[] buffer, int offset, int count)
+    public override int Read(byte[] buffer, int offset, int count)
     {
         CheckOpen();
         try
@@ -81,27 +68,12 @@ public class SerialPort : IPort
         }
         catch (Exception e) when (e is IOException or InvalidOperationException)
         {
-            Close();
-            throw new PortIOException($"{Id}: {e.Message}", e);
+            throw Lost(e);
         }
     }
 
-    public void Clear()
+    public override void Clear()
     {
         if (IsOpen) _port.DiscardInBuffer();
     }
-
-    public void CheckOpen()
-    {
-        if (!IsOpen) throw new PortIOException($"{Id} is not open");
-    }
-
-    public void Close()
-    {
-        if (Interlocked.Exchange(ref _open, 0) == 0) return;
-        try { _port?.Dispose(); } catch (IOException) { }
-        Closed?.Invoke(this, EventArgs.Empty);
-    }
-
-    public void Dispose() => Close();
 }

@@ -1,39 +1,24 @@
 using System.Net.Sockets;
 using Lorlelia.Bus.TL.Exceptions;
-using Microsoft.Extensions.Logging;
 
 namespace Lorlelia.Bus.TL;
 
-public class TcpPort : IPort
+public class TcpPort : BPort
 {
-    protected const int READ_TIMEOUT_MS = 20;
     private const int CONNECT_TIMEOUT_MS = 3000;
 
     protected SocketArgs _args;
     private Socket _socket;
-    private int _open;
-    private ILoggerFactory _loggerFactory;
-    protected ILogger _logger;
 
     public TcpPort(SocketArgs args)
     {
         _args = args;
     }
 
-    public virtual string Id => $"tcp://{_args.Host}:{_args.Port}";
-    public bool IsOpen => _open == 1;
+    public override string Id => $"tcp://{_args.Host}:{_args.Port}";
 
-    public ILoggerFactory LoggerFactory
+    protected override void OpenLink()
     {
-        get => _loggerFactory;
-        set => _logger = (_loggerFactory = value)?.CreateLogger(GetType());
-    }
-
-    public event EventHandler Closed;
-
-    public virtual void Open()
-    {
-        if (IsOpen) return;
         var socket = new Socket(SocketType.Stream, ProtocolType.Tcp) { NoDelay = true };
         try
         {
@@ -46,11 +31,11 @@ public class TcpPort : IPort
             throw new PortIOException($"{Id}: {e.InnerException?.Message}", e);
         }
         _socket = socket;
-        _open = 1;
-        _logger?.LogDebug($"{Id} open");
     }
 
-    public void Send(byte[] bytes)
+    protected override void CloseLink() => _socket?.Dispose();
+
+    public override void Send(byte[] bytes)
     {
         CheckOpen();
         try
@@ -59,12 +44,11 @@ public class TcpPort : IPort
         }
         catch (Exception e) when (e is SocketException or ObjectDisposedException)
         {
-            Close();
-            throw new PortIOException($"{Id}: {e.Message}", e);
+            throw Lost(e);
         }
     }
 
-    public int Read(byte[] buffer, int offset, int count)
+    public override int Read(byte[] buffer, int offset, int count)
     {
         CheckOpen();
         try
@@ -83,31 +67,15 @@ public class TcpPort : IPort
         }
         catch (Exception e) when (e is SocketException or ObjectDisposedException)
         {
-            Close();
-            throw new PortIOException($"{Id}: {e.Message}", e);
+            throw Lost(e);
         }
     }
 
-    public void Clear()
+    public override void Clear()
     {
         if (!IsOpen) return;
         var scratch = new byte[256];
         while (_socket.Available > 0)
             _socket.Receive(scratch, Math.Min(scratch.Length, _socket.Available), SocketFlags.None);
     }
-
-    public void CheckOpen()
-    {
-        if (!IsOpen) throw new PortIOException($"{Id} is not open");
-    }
-
-    public void Close()
-    {
-        if (Interlocked.Exchange(ref _open, 0) == 0) return;
-        _socket?.Dispose();
-        _logger?.LogDebug($"{Id} closed");
-        Closed?.Invoke(this, EventArgs.Empty);
-    }
-
-    public void Dispose() => Close();
 }

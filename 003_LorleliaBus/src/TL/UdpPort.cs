@@ -1,42 +1,26 @@
 using System.Net.Sockets;
 using Lorlelia.Bus.TL.Exceptions;
-using Microsoft.Extensions.Logging;
 
 namespace Lorlelia.Bus.TL;
 
 /// <summary>
 /// Datagrams to and from one endpoint; a datagram's bytes are handed out as the reader asks.
 /// </summary>
-public class UdpPort : IPort
+public class UdpPort : BPort
 {
-    private const int READ_TIMEOUT_MS = 20;
-
     private readonly SocketArgs _args;
     private Socket _socket;
-    private int _open;
     private readonly Queue<byte> _received = new();
-    private ILoggerFactory _loggerFactory;
-    private ILogger _logger;
 
     public UdpPort(SocketArgs args)
     {
         _args = args;
     }
 
-    public string Id => $"udp://{_args.Host}:{_args.Port}";
-    public bool IsOpen => _open == 1;
+    public override string Id => $"udp://{_args.Host}:{_args.Port}";
 
-    public ILoggerFactory LoggerFactory
+    protected override void OpenLink()
     {
-        get => _loggerFactory;
-        set => _logger = (_loggerFactory = value)?.CreateLogger(GetType());
-    }
-
-    public event EventHandler Closed;
-
-    public void Open()
-    {
-        if (IsOpen) return;
         try
         {
             var socket = new Socket(SocketType.Dgram, ProtocolType.Udp);
@@ -47,10 +31,11 @@ public class UdpPort : IPort
         {
             throw new PortIOException($"{Id}: {e.Message}", e);
         }
-        _open = 1;
     }
 
-    public void Send(byte[] bytes)
+    protected override void CloseLink() => _socket?.Dispose();
+
+    public override void Send(byte[] bytes)
     {
         CheckOpen();
         try
@@ -59,12 +44,11 @@ public class UdpPort : IPort
         }
         catch (Exception e) when (e is SocketException or ObjectDisposedException)
         {
-            Close();
-            throw new PortIOException($"{Id}: {e.Message}", e);
+            throw Lost(e);
         }
     }
 
-    public int Read(byte[] buffer, int offset, int count)
+    public override int Read(byte[] buffer, int offset, int count)
     {
         CheckOpen();
         try
@@ -75,8 +59,7 @@ public class UdpPort : IPort
         catch (Exception e) when (e is SocketException or ObjectDisposedException)
         {
             // A refused datagram means nothing listens at the other end any more.
-            Close();
-            throw new PortIOException($"{Id}: {e.Message}", e);
+            throw Lost(e);
         }
         var n = Math.Min(count, _received.Count);
         for (int i = 0; i < n; i++) buffer[offset + i] = _received.Dequeue();
@@ -90,7 +73,7 @@ public class UdpPort : IPort
         for (int i = 0; i < n; i++) _received.Enqueue(datagram[i]);
     }
 
-    public void Clear()
+    public override void Clear()
     {
         if (!IsOpen) return;
         try
@@ -100,18 +83,4 @@ public class UdpPort : IPort
         catch (SocketException) { }
         _received.Clear();
     }
-
-    public void CheckOpen()
-    {
-        if (!IsOpen) throw new PortIOException($"{Id} is not open");
-    }
-
-    public void Close()
-    {
-        if (Interlocked.Exchange(ref _open, 0) == 0) return;
-        _socket?.Dispose();
-        Closed?.Invoke(this, EventArgs.Empty);
-    }
-
-    public void Dispose() => Close();
 }
