@@ -119,25 +119,31 @@ public class DeviceTests : IDisposable
     }
 
     [Fact]
-    public async Task C8_TwoSubscriptions_MergedIntoOneBusRead_Unsubscribe()
+    public async Task C8_SubscriptionsMergedPerController_EachGetsItsOwnValues_Unsubscribe()
     {
+        _g.Devices[2] = new Controller(2);
+        _g.Devices[1].Regs[100] = 11;
+        _g.Devices[2].Regs[100] = 22;
         var tap = new TapPort(new TcpPort(new SocketArgs { Host = "127.0.0.1", Port = _g.Port }));
         await Connect(tap);
         var calls = new System.Collections.Concurrent.ConcurrentQueue<string>();
         tap.Sends = 0;
-        await _devices.StartRead("a", Dev, new[] { "1_1_Tset" }, 1000, (s, v, t) => calls.Enqueue(s + v.Single().Id));
+        await _devices.StartRead("a", Dev, new[] { "1_1_Tset" }, 1000, (s, v, t) => calls.Enqueue(s + v.Single().Value));
         await _devices.StartRead("b", Dev, new[] { "1_1_Tmin" }, 1000, (s, v, t) => calls.Enqueue(s + v.Single().Id));
+        await _devices.StartRead("c", "2:" + App.Sys, new[] { "1_1_Tset" }, 1000, (s, v, t) => calls.Enqueue(s + v.Single().Value));
         await Task.Delay(2500);
 
-        var a = calls.Count(c => c == "a1_1_Tset");
+        var a = calls.Count(c => c == "a11");
         Assert.True(a >= 2);
         Assert.InRange(calls.Count(c => c == "b1_1_Tmin"), a - 1, a + 1);
-        Assert.True(tap.Sends <= a + 1, $"{tap.Sends} reads for {calls.Count} callbacks");
+        Assert.InRange(calls.Count(c => c == "c22"), a - 1, a + 1);
+        Assert.DoesNotContain(calls, c => c == "a22" || c == "c11");
+        Assert.True(tap.Sends <= 2 * (a + 1), $"{tap.Sends} reads for {calls.Count} callbacks");
 
         await _devices.StopRead("a");
         await Task.Delay(1500);
         var afterA = calls.Count;
-        await Task.Delay(1200);
+        for (int i = 0; i < 50 && !calls.Skip(afterA).Any(c => c.StartsWith("b")); i++) await Task.Delay(100);
         Assert.DoesNotContain(calls.Skip(afterA), c => c.StartsWith("a"));
         Assert.Contains(calls.Skip(afterA), c => c.StartsWith("b"));
         await _devices.StopRead(null);

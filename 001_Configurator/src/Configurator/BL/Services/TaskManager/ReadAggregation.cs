@@ -16,15 +16,10 @@ internal class ReadAggregation : ITaskAggregator {
         // sequence.
         if(!reads.Any())
             return null;
-        // The merged command takes its device from the first read, so all items passed in are
-        // assumed to target the same device.
-        var dev = reads.First().Device;
-        return new[] {
-            new SubscriptionReadCmd($"AggRead {dev.Id}") {
-                    Device = dev,
-                    Subs = reads.SelectMany(s => s.Subs).ToList(),
-                    Rank = reads.Max(s => s.Rank)
-            },
-        };
+        return reads.GroupBy(r => r.Device.Id).Select(g => new SubscriptionReadCmd($"AggRead {g.Key}") {
+                    Device = g.First().Device,
+                    Subs = g.SelectMany(s => s.Subs).ToList(),
+                    Rank = g.Max(s => s.Rank)
+            }).ToList();
     }
 }
