@@ -17,6 +17,7 @@ using Lorlelia.Bus.Protocol.ModBus;
 using Lorlelia.Bus.Protocol.Models;
 using Lorlelia.Bus.TL;
 using Lorlelia.Bus.TL.Exceptions;
+using System.Globalization;
 
 namespace Tests;
 
@@ -125,6 +126,9 @@ public class BusTests
         Assert.Equal(new[] { "Online", "NoXMLFile" }, found.Select(d => d.Status));
         Assert.Equal(14, found[0].Params.Count);
         Assert.Null(found[1].Params);
+        Assert.Equal(new[] { "SyncTime" }, found[1].GetFuncList());
+        Assert.Equal(0, found[1].SyncTime(new DateTime(2026, 3, 4)).Status);
+        Assert.Equal(26, g.Devices[3].Regs[65512]);
     }
 
     [Fact]
@@ -136,12 +140,13 @@ public class BusTests
         var f = BitConverter.GetBytes(21.5f);
         (r[108], r[109]) = ((ushort)(f[3] << 8 | f[2]), (ushort)(f[1] << 8 | f[0]));
         g.Devices[1].Coils[11] = true;
+        (r[110], g.Devices[1].Inputs[110]) = (8, 9);
         var (conv, tap) = Converter(g);
         var dev = conv.Discovery(1, 1).Single();
 
         tap.Sends = 0;
         var all = dev.ReadAll().ToDictionary(v => v.Id, v => v.Value);
-        Assert.Equal(4, tap.Sends);
+        Assert.Equal(5, tap.Sends);
         Assert.Equal("65535", all["u16"]);
         Assert.Equal("-2", all["i16"]);
         Assert.Equal("-5", all["i8"]);
@@ -149,6 +154,7 @@ public class BusTests
         Assert.Equal("131073", all["i32"]);
         Assert.Equal("7", all["u32"]);
         Assert.Equal("21.5", all["f"]);
+        Assert.Equal("9", all["ro"]);
         Assert.Equal(("False", "True"), (all["b1"], all["b2"]));
 
         Assert.Equal(new[] { "u16", "f" }, dev.ReadList(new[] { "f", "u16", "none" }).Select(v => v.Id).OrderBy(s => s, StringComparer.Ordinal).Reverse());
@@ -212,6 +218,12 @@ public class BusTests
         Assert.Equal(new byte[] { 0, 2, 0, 1 }, new BusInt<int>(ByteOrder.LittelEnding).ToBytes(0x10002).ToArray());
         Assert.Equal(new byte[] { 0, 1, 0, 2 }, new BusInt<int>(ByteOrder.BigEnding).ToBytes(0x10002).ToArray());
         Assert.Equal("ECL", new BusString(6).ToType(new BusString(6).ToBytes("ECL").ToArray(), 0, 6));
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        var pv = ParamValue<float>.GetParamValue("f", 0f);
+        pv.Value = "21.5";
+        CultureInfo.CurrentCulture = culture;
+        Assert.Equal(21.5f, pv.ValueT);
 
         var dt = new DateTime(2026, 12, 13, 17, 30, 45);
         foreach (var (conv, len) in new[] { (new BusDate(), 4), (new BusDate(6, DateType.OctetDate), 6), (new BusDate(0, DateType.WistDate), 6) })

@@ -8,23 +8,24 @@ using System.Text;
 namespace DeviceStandIn;
 
 /// <summary>
-/// One controller: a Modbus RTU slave with 65536 registers and coils. The identity registers are
-/// preset: 2030.. type text, 2021..2023 application code, 2002 version.
+/// One controller: a Modbus RTU slave with 65536 holding registers, input registers and coils.
+/// The identity input registers are preset: 2030.. type text, 2021..2023 application code, 2002 version.
 /// </summary>
 public class Controller
 {
     public byte Address { get; }
     public ushort[] Regs { get; } = new ushort[65536];
+    public ushort[] Inputs { get; } = new ushort[65536];
     public bool[] Coils { get; } = new bool[65536];
 
     public Controller(byte address, ushort[] code = null, ushort version = 0x0105, string type = "ECL-3R")
     {
         Address = address;
         var text = Encoding.ASCII.GetBytes(type.PadRight(16, '\0'));
-        for (int i = 0; i < 8; i++) Regs[2030 + i] = (ushort)(text[2 * i] << 8 | text[2 * i + 1]);
+        for (int i = 0; i < 8; i++) Inputs[2030 + i] = (ushort)(text[2 * i] << 8 | text[2 * i + 1]);
         code ??= new ushort[] { 1, 2, 3 };
-        for (int i = 0; i < 3; i++) Regs[2021 + i] = code[i];
-        Regs[2002] = version;
+        for (int i = 0; i < 3; i++) Inputs[2021 + i] = code[i];
+        Inputs[2002] = version;
     }
 }
 
@@ -186,8 +187,9 @@ public class Gateway : IDisposable
                     if (count < 1 || count > 125) return Error(frame, 3);
                     if (start + count > 65536) return Error(frame, 2);
                     body.Add((byte)(count * 2));
+                    var regs = func == 3 ? dev.Regs : dev.Inputs;
                     for (int i = 0; i < count; i++)
-                        body.AddRange(new[] { (byte)(dev.Regs[start + i] >> 8), (byte)dev.Regs[start + i] });
+                        body.AddRange(new[] { (byte)(regs[start + i] >> 8), (byte)regs[start + i] });
                     break;
                 case 5:
                     if (count != 0xFF00 && count != 0) return Error(frame, 3);

@@ -47,7 +47,7 @@ public class BusFactory
     public IConverter? GetConverter(string driverName)
     {
         return ((IConverter?)Converters.FirstOrDefault(f => f.Name.ToLower() == driverName.ToLower())
-                         ?.GetConstructor(Type.EmptyTypes).Invoke(new object[] { }))
+                         ?.GetConstructor(Type.EmptyTypes)?.Invoke(new object[] { }))
                          ?.SetLogerFactory(LoggerFactory) ?? (ConverterNotFound(driverName));
     }
 
@@ -57,7 +57,7 @@ public class BusFactory
     public IConverter? GetConverter(string driverName, string conectionString)
     {
         return ((IConverter?)Converters.FirstOrDefault(f => f.Name.ToLower() == driverName.ToLower())
-                         ?.GetConstructor(new[] { typeof(string) }).Invoke(new object[] { conectionString }))
+                         ?.GetConstructor(new[] { typeof(string) })?.Invoke(new object[] { conectionString }))
                          ?.SetLogerFactory(LoggerFactory) ?? (ConverterNotFound(driverName));
     }
 
@@ -67,7 +67,7 @@ public class BusFactory
     public IConverter? GetConverter(string driverName, IDictionary<string, string> variables)
     {
         return ((IConverter?)Converters.FirstOrDefault(f => f.Name.ToLower() == driverName.ToLower())
-                         ?.GetConstructor(new[] { typeof(IDictionary<string, string>) }).Invoke(new object[] { variables }))
+                         ?.GetConstructor(new[] { typeof(IDictionary<string, string>) })?.Invoke(new object[] { variables }))
                          ?.SetLogerFactory(LoggerFactory) ?? (ConverterNotFound(driverName));
     }
 

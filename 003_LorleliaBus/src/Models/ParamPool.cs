@@ -26,7 +26,7 @@ public class ParamPool : IParam, IMBParamWithValue, IPool
     /// Reads the cache without filling it, so this is 0 until LengthRegs or SetLengthRegs has set a
     /// value.
     /// </summary>
-    public virtual ushort Length => (ushort)(_lenRegs * 2);
+    public virtual ushort Length => (ushort)((_lenRegs ?? 0) * 2);
 
     /// <summary>
     /// Cached on first read; SetLengthRegs overrides it, and a null passed there makes the next

@@ -47,7 +47,7 @@ public class SimpleParam : IParam, IMBParamWithValue
 
         var val = pval.Value.Trim();
 
-        if (char.IsDigit(val[0]))
+        if (val.Length > 0 && char.IsDigit(val[0]))
         {
             if (!val.All(c => char.IsDigit(c))) return null; //error
             if (!int.TryParse(val, out var valInt)) return null; //error

@@ -5,7 +5,7 @@ namespace Lorlelia.Bus.Models.Params;
 
 /// <summary>
 /// Value renders ValueT through Format with invariant culture; setting Value parses back with
-/// Convert.ChangeType.
+/// Convert.ChangeType, also with invariant culture.
 /// </summary>
 internal class ParamValue<T> : IParamValue
 {
@@ -19,7 +19,7 @@ internal class ParamValue<T> : IParamValue
 
     private T Parse(string value)
     {
-        return (T)Convert.ChangeType(value, typeof(T));
+        return (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
     }
 
     public T ValueT { get; set; }

@@ -54,7 +54,7 @@ namespace Lorlelia.Bus.Drivers.Devices.ModBusXml.Discovery
         /// Reads are lazy and run only when the result is enumerated; a null pids gives null.
         /// </summary>
         public virtual IEnumerable<IParamValue>? ReadList(IDevice dev, ICollection<IParam> pids)
-        => pids?.SelectMany(p=>ReadSingle(dev, p));
+        => pids?.SelectMany(p=>ReadSingle(dev, p) ?? Enumerable.Empty<IParamValue>());
 
         public virtual IEnumerable<IParamValue>? ReadAll(IDevice dev)
         => ReadList(dev, dev.Params);

@@ -259,12 +259,11 @@ internal class ECL3Family : BDevFamily
     {
         if (param == null) throw new ArgumentNullException("param is null");
 
-        // Bool parameters are read as coils with function 1. Writable registers use function 4 and
-        // read-only ones use function 3, because the code computes 3 plus 1 when IsWriteble is
-        // true.
+        // Bool parameters are read as coils with function 1. Writable registers are holding
+        // registers (function 3) and read-only ones input registers (function 4).
         var func = param.ValueType == typeof(bool).Name
             ? (byte)1
-            : (byte)(3 + (param.IsWriteble == true ? 1 : 0));
+            : (byte)(3 + (param.IsWriteble == true ? 0 : 1));
 
         return ModBusAppLayer.GetParamRequest(adress, func, param, null);
     }
@@ -282,10 +281,11 @@ internal class ECL3Family : BDevFamily
     {
         var list = new List<IParam>();
 
-        // Coils and registers go into separate pools because they are read with different function
-        // codes. Each group is sorted by PNU first, as Optimize requires.
+        // Coils, holding and input registers go into separate pools because they are read with
+        // different function codes. Each group is sorted by PNU first, as Optimize requires.
         list.AddRange(Optimize<CoilParamPool>((t) => { t.ValueType = typeof(bool).Name; return t; }, pids?.Where(p => p.ValueType == typeof(bool).Name).OrderBy(p => p.PNU)?.ToList()));
-        list.AddRange(Optimize<ParamPool>(t => t, pids?.Where(p => p.ValueType != typeof(bool).Name).OrderBy(p => p.PNU)?.ToList()));
+        list.AddRange(Optimize<ParamPool>(t => { t.IsWriteble = true; return t; }, pids?.Where(p => p.ValueType != typeof(bool).Name && p.IsWriteble).OrderBy(p => p.PNU)?.ToList()));
+        list.AddRange(Optimize<ParamPool>(t => t, pids?.Where(p => p.ValueType != typeof(bool).Name && !p.IsWriteble).OrderBy(p => p.PNU)?.ToList()));
 
         return base.ReadList(dev, list).ToList();
     }
@@ -402,10 +402,10 @@ internal class ECL3Family : BDevFamily
 
         ret.Add(nameof(SyncTime));
 
-        if (device.Params.Any(p => p.Id == $"{RESET_TO_DEFAULT_ID}"))
+        if (device.Params?.Any(p => p.Id == $"{RESET_TO_DEFAULT_ID}") == true)
             ret.Add(nameof(ResetToDefault));
 
-        if (device.Params.Any(p => p.Id == $"{RESET_ALARMS_ID}"))
+        if (device.Params?.Any(p => p.Id == $"{RESET_ALARMS_ID}") == true)
             ret.Add(nameof(ResetAlarms));
 
         return ret;
@@ -486,7 +486,7 @@ internal class ECL3Family : BDevFamily
     /// </summary>
     private (IParam?, IParamValue?) GetParam(IEnumerable<IParam> prs, string name, IParam? def, string val)
     {
-        var p = prs.FirstOrDefault(p => p.Id == name) ?? def;
+        var p = prs?.FirstOrDefault(p => p.Id == name) ?? def;
         
         if (p == null) return (null, null);
 
