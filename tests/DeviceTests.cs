@@ -72,6 +72,7 @@ public class DeviceTests : IDisposable
     {
         var events = new List<(ScanStatus, int)>();
         _devices.ScanEvent += (_, e) => events.Add((e.Status, e.Address));
+        Assert.Empty(await _devices.GetDeviceSystemInfo(EnumStatus.Found));
 
         var found = await Connect();
 
@@ -97,6 +98,22 @@ public class DeviceTests : IDisposable
         Assert.IsType<DeviceMetaBool>(meta["2_1_Pump"].TypeMeta);
         Assert.Equal("0", meta["2_1_Valve"].Writeable);
         Assert.Equal("2_1_Alarm", meta.Values.Single(m => m.IsAlarm).Id);
+    }
+
+    [Fact]
+    public async Task C5_ChannelWithoutConfEntry_ValuesStillRead()
+    {
+        var set = Path.Combine(App.DataHome, "set");
+        Directory.CreateDirectory(set);
+        foreach (var f in Directory.GetFiles(App.SetDir)) File.Copy(f, Path.Combine(set, Path.GetFileName(f)));
+        var conf = Path.Combine(set, App.Sys + "_conf.xml");
+        File.WriteAllText(conf, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(conf), "<Channel Id=\"1_1_Hours\".*?</Channel>", "", System.Text.RegularExpressions.RegexOptions.Singleline));
+        File.WriteAllBytes(Path.Combine(DefaultSettings.GetDefaultArcDir(), "ECL-3R", App.Sys + ".zip"), StoreServer.Server.Zip(set));
+        _sp.GetRequiredService<IDriverStoreService>().UpdateStore("ECL-3R");
+        _g.Devices[1].Regs[100] = 21;
+        await Connect();
+
+        Assert.Equal(("1_1_Tset", "21"), (await _devices.GetValueParams(Dev, new[] { "1_1_Tset", "1_1_Hours" })).Select(v => (v.Id, v.Value)).Single());
     }
 
     [Fact]
@@ -157,12 +174,16 @@ public class DeviceTests : IDisposable
     public async Task C8_FourEmptyReadsEndTheLink()
     {
         await Connect();
+        Task waiting = null;
+        _devices.DisconnectEvent += (_, _) => waiting = _devices.GetValueParams(Dev, new[] { "1_1_Tset" });
         var disconnected = new TaskCompletionSource();
         _devices.DisconnectEvent += (_, _) => disconnected.TrySetResult();
         await _devices.StartRead("s", Dev, new[] { "1_1_Tset" }, 100, (s, v, t) => { });
         _g.Devices.Remove(1);
 
         Assert.Same(disconnected.Task, await Task.WhenAny(disconnected.Task, Task.Delay(30000)));
+        // A read queued as the link ends is not left waiting on the ended order.
+        Assert.Same(waiting, await Task.WhenAny(waiting, Task.Delay(5000)));
         await Task.Delay(1000);
         var e = await Assert.ThrowsAsync<DeviceNotExistExeption>(() => _devices.GetValueParams(Dev, Array.Empty<string>()));
         Assert.Equal("Devicelist is empty", e.Message);

@@ -26,7 +26,9 @@ public class StoreTests
         Assert.NotEqual("1", (await devices.GetInfoDevices(1, 1, default)).Single().IsOnline);
 
         App.PutArchive(Path.Combine(DefaultSettings.GetDefaultArcDir(), "ECL-3R"));
+        App.PutArchive(Path.Combine(DefaultSettings.GetDefaultArcDir(), "ECL-3R-copy"));
         sp.GetRequiredService<IDriverStoreService>().UpdateStore("ECL-3R");
+        sp.GetRequiredService<IDriverStoreService>().UpdateStore("ECL-3R-copy");
         // A converter takes the registered descriptions when the port is set.
         await devices.SetPort(new PortModel<NetPortArgs> { args = new() { host = "127.0.0.1", port = g.Port } });
 
@@ -79,6 +81,30 @@ public class StoreTests
         Assert.True((await secure.DeleteArchives(App.Sys)).Single().IsDelete);
         Assert.Null(await devices.GetMetaParams(App.Sys));
         Assert.Equal(FileStates.NotLoaded, (await secure.GetArchiveDataAsync("ecl")).Store.Single().State);
+    }
+
+    [Fact]
+    public async Task C11_StoreList_UpdateOnlyWhereServerCopyIsNewer()
+    {
+        const string other = "ECL-3R-020101_0105";
+        using var server = new StoreServer.Server(Path.Combine(App.DataHome, "data")).Start();
+        App.Reset(server.Port);
+        foreach (var sys in new[] { App.Sys, other })
+        {
+            Directory.CreateDirectory(Path.Combine(App.DataHome, "data", "ecl", sys));
+            File.Copy(Path.Combine(App.SetDir, App.Sys + ".xml"), Path.Combine(App.DataHome, "data", "ecl", sys, sys + ".xml"));
+        }
+        using var sp = App.Compose().UseConfiguratorBL() as ServiceProvider;
+        var secure = sp.GetRequiredService<ISecureService>();
+        // The first list makes the key, which clears the archive folder.
+        await secure.GetArchiveDataAsync("ecl");
+        File.SetLastWriteTimeUtc(App.PutArchive(Path.Combine(DefaultSettings.GetDefaultArcDir(), "ECL-3R")), new DateTime(2000, 1, 1));
+        var newer = Path.Combine(DefaultSettings.GetDefaultArcDir(), "ECL-3R", other + ".zip");
+        File.Copy(Path.Combine(DefaultSettings.GetDefaultArcDir(), "ECL-3R", App.Sys + ".zip"), newer);
+        File.SetLastWriteTimeUtc(newer, DateTime.UtcNow.AddDays(1));
+
+        var list = await secure.GetArchiveDataAsync("ecl");
+        Assert.Equal(new[] { (App.Sys, FileStates.Update), (other, FileStates.Local) }, list.Store.Select(s => (s.DeviceSystem, s.State)).OrderBy(s => s.DeviceSystem));
     }
 
     [Fact]

@@ -58,4 +58,21 @@ public class TaskOrderTests
         Assert.Equal(new[] { "m1+m2", "r1a", "r1b", "r2", "rep", "rep" }, log);
         Assert.Empty(order.GetTasks());
     }
+
+    [Fact]
+    public async Task T2_StopEndsTheLoop_RunStartsItAgain()
+    {
+        var runs = 0;
+        using var order = new TaskOrder(50);
+        order.SetTask(new Job("rep", 0, () => { runs++; return Task.Delay(20); }, repeat: 10000), false);
+        for (int i = 0; i < 50 && runs == 0; i++) await Task.Delay(100);
+        await order.Stop();
+        await Task.Delay(300);
+        var stopped = runs;
+        await Task.Delay(500);
+        Assert.Equal(stopped, runs);
+        await order.Run();
+        for (int i = 0; i < 50 && runs == stopped; i++) await Task.Delay(100);
+        Assert.True(runs > stopped);
+    }
 }

@@ -5,6 +5,7 @@ namespace TaskManager;
 public class TaskOrder : ITaskOrder, IDisposable
 {
     private volatile CancellationTokenSource _cts;
+    private volatile bool _stopped;
     private IList<ITaskAggregator> _agregators = new List<ITaskAggregator>();
     private System.Collections.Concurrent.ConcurrentDictionary<string, ITaskItem> _tasks = new();
 
@@ -94,6 +95,7 @@ public class TaskOrder : ITaskOrder, IDisposable
     {
         // Calling Run while the loop is active cancels the current delay so that the newly added
         // task is considered at once; the loop is started only when no token source exists.
+        _stopped = false;
         if (_cts != null)
             _cts.Cancel();
         else if (Interlocked.CompareExchange(ref _cts, new CancellationTokenSource(), null) == null)
@@ -112,6 +114,7 @@ public class TaskOrder : ITaskOrder, IDisposable
 
     public Task Stop()
     {
+        _stopped = true;
         _cts?.Cancel();
 
         return Task.CompletedTask;
@@ -140,7 +143,10 @@ public class TaskOrder : ITaskOrder, IDisposable
             {
                 await t.Run();
             }
-            catch { }
+            catch (Exception e)
+            {
+                System.Console.WriteLine(e.ToString());
+            }
         }
 
         // Next times are computed only after every due task has run, and tasks whose repeat count
@@ -166,8 +172,8 @@ public class TaskOrder : ITaskOrder, IDisposable
 
     private async Task Loop()
     {
-        // Dispose sets _tasks to null, which ends this loop.
-        while (_tasks != null)
+        // Dispose sets _tasks to null and Stop sets _stopped, either of which ends this loop.
+        while (_tasks != null && !_stopped)
         {
             try
             {
@@ -183,7 +189,7 @@ public class TaskOrder : ITaskOrder, IDisposable
             catch(TaskCanceledException) 
             {
                 // A cancelled delay is the normal wake-up signal; the source is reset or replaced
-                // so the loop keeps going.
+                // so the loop keeps going unless Stop was called.
                 if(!_cts.TryReset())
                     _cts = new CancellationTokenSource();
             }

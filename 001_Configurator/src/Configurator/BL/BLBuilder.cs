@@ -48,14 +48,16 @@ public static class BLBuilder
 
     public static IServiceProvider UseInitBL(this IServiceProvider services, string lines)
     {
-        InitActions(services.GetService<ISecureService>(), lines);
+        InitActions(services.GetService<ISecureService>(), lines)
+            .ContinueWith(t => { Console.Error.WriteLine(t.Exception?.GetBaseException()); Environment.Exit(1); }, TaskContinuationOptions.OnlyOnFaulted);
 
         return services;
     }
 
     /// <summary>
     /// Runs the key setup, archive move and optional download in this order, then exits the process
-    /// with code 0; it is started without awaiting, so UseInitBL returns before it finishes.
+    /// with code 0; it is started without awaiting, so UseInitBL returns before it finishes. A
+    /// failure is printed and exits with code 1.
     /// </summary>
     private static async Task InitActions(ISecureService secureStore, string lines)
     {
@@ -86,7 +88,7 @@ public static class BLBuilder
         if (store == null)
             throw new Exception("store not configure");
 
-        secureStore.MoveGlobalArchiveToLocal();
+        secureStore.MoveGlobalArchiveToLocal().GetAwaiter().GetResult();
 
         RegisterStores(store);
 

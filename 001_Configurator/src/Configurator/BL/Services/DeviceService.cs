@@ -181,7 +181,9 @@ namespace Configurator.BL.Services
         private void PortClosed(object? sender, EventArgs e)
         {
             DisconnectEvent?.Invoke(this, EventArgs.Empty);
-            _portOrder.Dispose();
+            _portOrder?.Dispose();
+            _portOrder = null;
+            _failTries = 0;
             _port?.Close();
             _converter?.Dispose();
             _devices = null;
@@ -193,7 +195,9 @@ namespace Configurator.BL.Services
 
             var files = _driverStoreService.GetFiles()
                 .SelectMany(s => s.Value)
-                .ToDictionary(k => k.DeviceSystem, v => v);
+                .Where(w => w.DeviceSystem != null)
+                .GroupBy(k => k.DeviceSystem)
+                .ToDictionary(k => k.Key, v => v.First());
 
             EventHandler<StartScanArgs> ss = (e, a) =>
             {
@@ -419,7 +423,7 @@ namespace Configurator.BL.Services
             var lastTS = lastDate.ToUnixTime();
             // Only values whose id matches a parameter from the last GetMetaParams call appear in
             // the output; others are dropped by the join.
-            return paramValues.Join(_params, p => p.Id, pt => pt.Id, (p, pt) => new { p, pt })
+            return paramValues.Join(_params.Where(pt => pt != null), p => p.Id, pt => pt.Id, (p, pt) => new { p, pt })
                 .Select(s =>
             {
                 // Boolean channels are reported as "1" or "0" instead of the driver's text value.
@@ -641,7 +645,7 @@ namespace Configurator.BL.Services
         {
             // A read that returns any value resets the consecutive-failure counter, so only
             // unbroken runs of empty reads count toward a disconnect.
-            if (vals.Any())
+            if (vals?.Any() == true)
             {
                 _failTries = 0;
             }
@@ -694,7 +698,7 @@ namespace Configurator.BL.Services
                     .Where(w => !string.IsNullOrEmpty(w.DeviceSystem))
                     .ToList(); ;
             }
-            return _devices
+            return (_devices ?? new List<IDevice?>())
                 .Join(files, d => d.DeviceInfo.DeviceSystem, f => f.DeviceSystem, (d, f) => new { d, f })
                 .Select(s => new DeviceSystemInfo()
                 {
@@ -758,6 +762,7 @@ namespace Configurator.BL.Services
         public void Dispose()
         {
             _devices = null;
+            _portOrder?.Dispose();
             _converter?.Dispose();
             ((IDisposable?)_port)?.Dispose();
         }

@@ -266,8 +266,8 @@ namespace Configurator.BL.Services {
                 }
 
                 foreach (DeviceStoreItem file in downloadFiles) {
-                    await DownloadArchiveAsync(line, file.DeviceSystem);
-                    file.State = FileStates.Local;
+                    if (await DownloadArchiveAsync(line, file.DeviceSystem) == StoreUpdateStatus.PartialSuccess)
+                        file.State = FileStates.Local;
                 }
             }
 
@@ -295,7 +295,7 @@ namespace Configurator.BL.Services {
             if (string.IsNullOrWhiteSpace(filename)) {
                 return false;
             }
-            var localFileTime = System.IO.File.GetLastWriteTimeUtc(_fileService.GetFiles(GetFileState.Cache).First());
+            var localFileTime = System.IO.File.GetLastWriteTimeUtc(_fileService.GetFiles(GetFileState.Cache).First(f => Path.GetFileName(f).Split('.')[0] == filename));
             if (localFileTime < changeTSFileServer) {
                 return true;
             }
@@ -303,7 +303,10 @@ namespace Configurator.BL.Services {
         }
 
         private void SaveFileFromBase64(string name, string type, string storeName, string base64Data) {
-            string filePath = Path.Combine(_arcDir, storeName, name + type);
+            string filePath = Path.GetFullPath(Path.Combine(_arcDir, storeName, name + type));
+            if (!filePath.StartsWith(Path.GetFullPath(_arcDir) + Path.DirectorySeparatorChar)) {
+                throw new InvalidDataException($"{storeName}/{name}{type} is outside the archive folder");
+            }
             if (!Directory.Exists(Path.GetDirectoryName(filePath))) {
                 Directory.CreateDirectory(Path.GetDirectoryName(filePath));
             }

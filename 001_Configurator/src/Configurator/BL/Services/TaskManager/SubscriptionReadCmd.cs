@@ -32,6 +32,7 @@ internal class SubscriptionReadCmd : BTaskItem, ITaskItem {
     public override Task Run() {
         Stopwatch stopWatch = new Stopwatch();
         stopWatch.Start();
+        var done = 0;
         try {
             Console.WriteLine($"Run {Id}");
             // Subscriptions may share parameter ids, so duplicates are dropped and each parameter
@@ -45,10 +46,12 @@ internal class SubscriptionReadCmd : BTaskItem, ITaskItem {
                 sub.Callback(
                     read.Where(w => sub.ReadParams.Contains(w.Id)),
                     stopWatch.ElapsedMilliseconds);
+                done++;
             }
         } catch (Exception) {
-            // Any failure still notifies every subscription, with no values and a null time.
-            Subs.ForEach(s => s.Callback(Enumerable.Empty<IParamValue>(), null));
+            // A failure notifies every subscription not yet given its values, with no values and a
+            // null time.
+            Subs.Skip(done).ToList().ForEach(s => s.Callback(Enumerable.Empty<IParamValue>(), null));
         }
         return Task.CompletedTask;
     }

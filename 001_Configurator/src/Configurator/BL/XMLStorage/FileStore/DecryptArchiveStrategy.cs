@@ -40,7 +40,7 @@ public class DecryptArchiveStrategy : DecoratorStrategy
     {
         try
         {
-            using var fileStream = new FileStream(fin, FileMode.Open, FileAccess.ReadWrite);
+            using var fileStream = new FileStream(fin, FileMode.Open, FileAccess.Read);
             using var aes = Aes.Create();
             if(aes == null)
                 throw new Exception();

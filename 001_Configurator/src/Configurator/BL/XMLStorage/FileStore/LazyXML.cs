@@ -62,12 +62,12 @@ class LazyXML : IXMLFile
     /// Any value other than "yes" in any letter case, or a missing conf part, gives false.
     /// </summary>
     public bool ShowAddress => Conf?.ShowAddress?.ToLower() == "yes" ? true : false;
-    public IXMLParam[] Chanels => Device?.Group?.SelectMany(g=> g.Channel, (g,c) => new XMLParam() { Chanel = c, Group = g }).ToArray();
+    public IXMLParam[] Chanels => Device?.Group?.SelectMany(g=> g.Channel ?? Array.Empty<Telvodex.XMLChannel>(), (g,c) => new XMLParam() { Chanel = c, Group = g }).ToArray();
 
     /// <summary>
-    /// A conf part with no Channels element throws here, because only Conf itself is null-checked.
+    /// A conf part with no Channels element gives null.
     /// </summary>
-    public IXMLChannelsConf[] ChannelsConf => Conf?.Channels.SelectMany(s=>s.Channel, (s,c)=> new XMLConf() { Channel = c, Converter = c.Converter }).ToArray();
+    public IXMLChannelsConf[] ChannelsConf => Conf?.Channels?.SelectMany(s=>s.Channel ?? Array.Empty<XMLChannelConf>(), (s,c)=> new XMLConf() { Channel = c, Converter = c.Converter }).ToArray();
 
     public List<XMLSection> MasterSection => Master?.Sections;
 
@@ -126,7 +126,7 @@ class LazyXML : IXMLFile
     }
 
     /// <summary>
-    /// Parse errors give default(T). The stream is closed only when parsing succeeds.
+    /// Parse errors give default(T). The stream is closed either way.
     /// </summary>
     private static T ReadXml<T>(Stream stream)
     {
@@ -134,12 +134,15 @@ class LazyXML : IXMLFile
         {
             var serializer = new XmlSerializer(typeof(T));
             var instance = (T)serializer.Deserialize(stream);
-            stream.Close();
             return instance;
         }
         catch (System.Exception)
         {
             return default;
+        }
+        finally
+        {
+            stream?.Close();
         }
     }
 

@@ -31,7 +31,7 @@ public class XMLChannelConf : IXMLChannelConf
     public decimal? Default { get; set; }
     /// <summary>
     /// Serializer-facing form of Default. Reading it while Default is null throws, so
-    /// DefaultSpecified must be false whenever Default is unset.
+    /// DefaultSerializableSpecified is false whenever Default is unset.
     /// </summary>
     [XmlAttribute("Default")]
     public decimal DefaultSerializable
@@ -40,11 +40,10 @@ public class XMLChannelConf : IXMLChannelConf
         set { Default = value; }
     }
     /// <summary>
-    /// XmlSerializer writes "Default" only when this is true and sets it when the attribute is
-    /// read.
+    /// XmlSerializer writes "Default" only when this is true, that is when Default is set.
     /// </summary>
-    [XmlAttribute]
-    public bool DefaultSpecified { get; set; }
+    [XmlIgnore]
+    public bool DefaultSerializableSpecified { get => Default != null; set { } }
     [XmlAttribute]
     public string IsImport { get; set; }
     [XmlAttribute]

@@ -38,8 +38,8 @@ public class XMLEnable
     [XmlAttribute("vars")]
     public string Vars
     {
-        // Writing throws if VarsArray was never set, since Join is given a null list.
-        get => string.Join(", ", VarsArray);
+        // An unset VarsArray is written as an empty list.
+        get => string.Join(", ", VarsArray ?? new List<string>());
         // Entries are split only on a comma followed by one space, so "a,b" stays a single entry;
         // reading an attribute with no vars leaves VarsArray null.
         set => VarsArray = value.Split(new[] { ", " }, StringSplitOptions.RemoveEmptyEntries).ToList();
