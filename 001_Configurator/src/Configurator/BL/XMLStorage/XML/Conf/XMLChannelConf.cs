@@ -43,7 +43,7 @@ public class XMLChannelConf : IXMLChannelConf
     /// XmlSerializer writes "Default" only when this is true, that is when Default is set.
     /// </summary>
     [XmlIgnore]
-    public bool DefaultSerializableSpecified { get => Default != null; set { } }
+    public bool DefaultSerializableSpecified => Default != null;
     [XmlAttribute]
     public string IsImport { get; set; }
     [XmlAttribute]
