@@ -68,13 +68,13 @@ namespace Lorlelia.Bus.Models
 				{
 					var mb = p.mb;
 
-					MbData data1 = new MbData();
+					MbData bit = new MbData();
 					// Picks the bit for this coil: offset 10 reads byte Offset + 1, bit 2.
-					data1.Data = new byte[] { (byte)((data.Data[data.Offset + p.offset / 8] >> p.offset % 8) & 1) };
-					data1.Offset = 0;
-					data1.Length = 1;
+					bit.Data = new byte[] { (byte)((data.Data[data.Offset + p.offset / 8] >> p.offset % 8) & 1) };
+					bit.Offset = 0;
+					bit.Length = 1;
 
-					return mb.GetValues(data1);
+					return mb.GetValues(bit);
 				});
 		}
 	}

@@ -40,15 +40,12 @@ public class ParamPool : IParam, IMBParamWithValue, IPool
     /// </summary>
     private ushort GetLenRegs()
     {
-        if (Params == null || Params.Count() == 0) return (ushort)0;
+        if (Params == null || Params.Count() == 0) return 0;
         var o = Params.OrderBy(o => o.PNU);
         var first = o.First();
         var last = o.Last();
 
-        int? temp1 = last.PNU + last.LengthRegs;
-        int? temp2 = first.PNU;
-        int? temp3 = temp1 - temp2;
-        return (ushort)temp3;
+        return (ushort)(last.PNU + last.LengthRegs - first.PNU);
     }
 
     public ParamPool SetLengthRegs(ushort? lenRegs)

@@ -34,7 +34,7 @@ public class SimpleParam : IParam, IMBParamWithValue
     {
         if (data == null) yield break;
 
-        if (TypeConverter is IValueParser tcVP) yield return tcVP.GetParamValue(Id, data);
+        if (TypeConverter is IValueParser parser) yield return parser.GetParamValue(Id, data);
     }
 
     /// <summary>
@@ -63,9 +63,9 @@ public class SimpleParam : IParam, IMBParamWithValue
     /// </summary>
     byte[] IMBParamWithValue.GetValueAsBytes(IParamValue paramValue)
     {
-        if (TypeConverter is ICustomConverter tcc)
+        if (TypeConverter is ICustomConverter custom)
         {
-            return tcc.AsBytes(paramValue.Value);
+            return custom.AsBytes(paramValue.Value);
         }
         return TypeConverter.ToBytes(Convert.ChangeType(paramValue.Value, TypeConverter.GetInternalType(), CultureInfo.InvariantCulture)).ToArray();
     }

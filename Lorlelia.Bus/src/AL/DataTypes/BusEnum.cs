@@ -11,11 +11,11 @@ public class BusEnum<T> : BBusTypeConverter<T> where T : struct, IConvertible
 
     public override Span<byte> ToBytes(T tval)
     {
-        var vals = Enum.GetName(typeof(T), tval);
+        var name = Enum.GetName(typeof(T), tval);
         // Pads the name with NULs to Length16*2 bytes; a name longer than that makes the count
         // negative, and the string constructor throws.
-        var wellen = new string('\0', Length16 * 2 - vals.Length);
-        var val = vals + wellen;
+        var padding = new string('\0', Length16 * 2 - name.Length);
+        var val = name + padding;
         return new Span<byte>(Encoding.ASCII.GetBytes(val));
     }
 

@@ -15,7 +15,7 @@ internal static class ModBusAppLayer
     {
         ModBusFuncRequests[0x01] = F01_ReadCoils;
         ModBusFuncRequests[0x02] = F02_ReadDiscreteInputs;
-        ModBusFuncRequests[0x03] = F03_ReadInputRegisters;
+        ModBusFuncRequests[0x03] = F03_ReadHoldingRegisters;
         ModBusFuncRequests[0x04] = F04_ReadInputRegisters;
         ModBusFuncRequests[0x05] = F05_WriteSingleCoil;
         ModBusFuncRequests[0x06] = F06_WriteSingleRegister;
@@ -25,7 +25,7 @@ internal static class ModBusAppLayer
 
         ModBusFuncRespData[0x01] = DataF01_ReadCoils;
         ModBusFuncRespData[0x02] = DataF02_ReadDiscreteInputs;
-        ModBusFuncRespData[0x03] = DataF03_ReadInputRegisters;
+        ModBusFuncRespData[0x03] = DataF03_ReadHoldingRegisters;
         ModBusFuncRespData[0x04] = DataF04_ReadInputRegisters;
     }
     public static ModbusRequest GetParamRequest(byte adress, byte func, IParam param, byte[] bytes = null)
@@ -56,12 +56,12 @@ internal static class ModBusAppLayer
     }
     #endregion
     #region 0x03
-    public static ModbusRequest F03_ReadInputRegisters(byte adress, IParam param, byte[] bytes)
+    public static ModbusRequest F03_ReadHoldingRegisters(byte adress, IParam param, byte[] bytes)
     {
         // Registers use LengthRegs, while the coil and discrete-input requests use Length.
-        return F03_ReadInputRegisters(adress, (int)(param.PNU ?? 0), (int)param.LengthRegs);
+        return F03_ReadHoldingRegisters(adress, param.PNU ?? 0, param.LengthRegs);
     }
-    public static ModbusRequest F03_ReadInputRegisters(byte adress, int start, int len)
+    public static ModbusRequest F03_ReadHoldingRegisters(byte adress, int start, int len)
     {
         return new ModbusRequest(new byte[] { adress, 3, (byte)(start >> 8), (byte)(start), (byte)(len >> 8), (byte)len, 0x00, 0x00, }, true);
     }
@@ -69,7 +69,7 @@ internal static class ModBusAppLayer
     #region 0x04
     public static ModbusRequest F04_ReadInputRegisters(byte adress, IParam param, byte[] bytes)
     {
-        return F04_ReadInputRegisters(adress, (int)(param.PNU ?? 0), (int)param.LengthRegs);
+        return F04_ReadInputRegisters(adress, param.PNU ?? 0, param.LengthRegs);
     }
     public static ModbusRequest F04_ReadInputRegisters(byte adress, int start, int len)
     {
@@ -87,7 +87,7 @@ internal static class ModBusAppLayer
     {
         return new MbData() { Function = resp.Function ?? 0, Data = resp.Bytes, Offset = 3, Length = resp.Bytes[2] };
     }
-    private static MbData DataF03_ReadInputRegisters(ModbusResponse resp)
+    private static MbData DataF03_ReadHoldingRegisters(ModbusResponse resp)
     {
         return new MbData() { Function = resp.Function??0, Data = resp.Bytes, Offset = 3, Length = resp.Bytes[2] };
     }

@@ -55,8 +55,8 @@ public abstract class BConverter : IConverter
     public virtual event EventHandler<Events.ScanResaultArgs> ScanResaultEvent;
 
 
-    static char[] sep1 = new char[] { ';' };
-    static char[] sep2 = new char[] { '=' };
+    static char[] PairSeparators = new char[] { ';' };
+    static char[] KeySeparators = new char[] { '=' };
 
 
     protected static IPort GetPort(string conectionString)
@@ -69,8 +69,8 @@ public abstract class BConverter : IConverter
         // "a=1;;b" gives a->1 and b->"true": empty segments are dropped, a bare key counts as a
         // flag, and only the first '=' splits, so values may hold '='. A repeated key makes
         // ToDictionary throw.
-        return conectionString.Split(sep1, StringSplitOptions.RemoveEmptyEntries)
-            .Select(s => s.Split(sep2, 2, StringSplitOptions.RemoveEmptyEntries))
+        return conectionString.Split(PairSeparators, StringSplitOptions.RemoveEmptyEntries)
+            .Select(s => s.Split(KeySeparators, 2, StringSplitOptions.RemoveEmptyEntries))
             .Select(s => new { key = s[0], val = s.Length == 2 ? s[1] : "true" })
             .ToDictionary(o => o.key, o => o.val);
     }

@@ -14,7 +14,7 @@ public class BRS485Converter : BConverter
     {
         // The device types are copied into an array once, so scans walk a fixed list in a fixed
         // order.
-        DevTypes = Enumerable.Empty<IDeviceType>().Concat(ModBusXMLFactory.XMLDiscovery).ToArray();
+        DevTypes = ModBusXMLFactory.XMLDiscovery.ToArray();
     }
 
 

@@ -67,6 +67,6 @@ namespace Lorlelia.Bus.Drivers.Devices.ModBusXml.Discovery
         public abstract IEnumerable<string>? GetFuncList(IDevice device);
         public abstract DeviceFuncResault ResetAlarms(IDevice device);
         public abstract DeviceFuncResault ResetToDefault(IDevice device);
-        public abstract DeviceFuncResault SyncTime(IDevice xMLDevice, DateTime? dateTime = null);
+        public abstract DeviceFuncResault SyncTime(IDevice device, DateTime? dateTime = null);
     }
 }

@@ -125,7 +125,7 @@ internal class ECL3Family : BDevFamily
         IsWriteble = true
     };
 
-    private static readonly IParam _pnuRTMinDef = new SimpleParam()
+    private static readonly IParam _pnuRTCMinDef = new SimpleParam()
     {
         Id = "RTCMinDef",
         PNU = 65517,
@@ -161,7 +161,7 @@ internal class ECL3Family : BDevFamily
         var version = ReadSingle(port, adress, _pnuVersion);
 
         // Builds the key that selects the description file, for example type "ECL-3R", code
-        // "01.02.03" and version "1.5" give "ECL-3R-01.02.03_1.5". The exact text depends on
+        // "010203" and version "0105" give "ECL-3R-010203_0105". The exact text depends on
         // AsString and AsVersionString.
         var deviceSystem = $"{type}-{code.AsString()}_{version.AsVersionString()}";
 
@@ -402,10 +402,10 @@ internal class ECL3Family : BDevFamily
 
         ret.Add(nameof(SyncTime));
 
-        if (device.Params?.Any(p => p.Id == $"{RESET_TO_DEFAULT_ID}") == true)
+        if (device.Params?.Any(p => p.Id == RESET_TO_DEFAULT_ID) == true)
             ret.Add(nameof(ResetToDefault));
 
-        if (device.Params?.Any(p => p.Id == $"{RESET_ALARMS_ID}") == true)
+        if (device.Params?.Any(p => p.Id == RESET_ALARMS_ID) == true)
             ret.Add(nameof(ResetAlarms));
 
         return ret;
@@ -428,16 +428,16 @@ internal class ECL3Family : BDevFamily
     public override DeviceFuncResault ResetToDefault(IDevice dev)
     {
         var (p, v) = GetParam(dev.Params, RESET_TO_DEFAULT_ID, null, "1");
-        var (st, _) = GetParam(dev.Params, START_ID, null, "0");
+        var (startParam, _) = GetParam(dev.Params, START_ID, null, "0");
 
         if (p == null) return new DeviceFuncResault() { Status = -1 };
 
         // Factory reset is refused with status 2 while Start reads as anything other than "0". If
         // Start is absent or its read returns nothing, the reset goes ahead.
-        if (st != null)
+        if (startParam != null)
         {
-            var _st = ReadSingle(dev, st)?.FirstOrDefault();
-            if (_st != null && _st.Value != "0") return new DeviceFuncResault()
+            var startValue = ReadSingle(dev, startParam)?.FirstOrDefault();
+            if (startValue != null && startValue.Value != "0") return new DeviceFuncResault()
                 {
                     Status = 2,
                     Message = "Для сброса на заводские необходимо остановить работу модуля (Старт = НЕТ)"
@@ -456,25 +456,25 @@ internal class ECL3Family : BDevFamily
         // Parameters from the description file take precedence over the fixed registers
         // 65512..65518; register 65515 is not among them. The year is sent as two digits, so 2024
         // becomes "24"; the other fields are sent without leading zeros.
-        var deferedParams = new List<(IParam?, IParamValue?)>()
+        var rtcParams = new List<(IParam?, IParamValue?)>()
         {
             GetParam(dev.Params, RTC_YEAR_ID, _pnuRTCYearDef, dt.ToString("yy")),
             GetParam(dev.Params, RTC_MONTH_ID, _pnuRTCMonthDef, dt.Month.ToString()),
             GetParam(dev.Params, RTC_DAY_ID, _pnuRTCDayDef, dt.Day.ToString()),
             GetParam(dev.Params, RTC_HOURS_ID, _pnuRTCHoursDef, dt.Hour.ToString()),
-            GetParam(dev.Params, RTC_MIN_ID, _pnuRTMinDef, dt.Minute.ToString()),
+            GetParam(dev.Params, RTC_MIN_ID, _pnuRTCMinDef, dt.Minute.ToString()),
             GetParam(dev.Params, RTC_SEC_ID, _pnuRTCSecDef, dt.Second.ToString())
         };
 
         // At this point none of the six entries can be null, because every one of them has a
         // fallback.
-        if (deferedParams.Any(dp => dp.Item1 == null)) return new DeviceFuncResault() { Status = -1 };
+        if (rtcParams.Any(dp => dp.Item1 == null)) return new DeviceFuncResault() { Status = -1 };
 
         bool status = true;
         // Writes run in order from year to second, and && stops at the first failed write. For
         // example, if the month write fails, day, hours, minutes and seconds are not sent.
-        foreach (var defp in deferedParams)
-            status = status && WriteSingle(dev.Port, dev.Address, defp!.Item1!, defp!.Item2!);
+        foreach (var rtc in rtcParams)
+            status = status && WriteSingle(dev.Port, dev.Address, rtc.Item1!, rtc.Item2!);
 
         return new DeviceFuncResault() { Status = status ? 0 : 1 };
     }
