@@ -21,7 +21,7 @@ public interface IDeviceService
     Task<IList<IMetaParam>?> GetMetaParams(string deviceSystem);
     Task<IList<ValueParam>?> GetValueParams(string devid, string[] pids);
     Task<bool> SetParamValue(string devid, ValueParam value);
-    Task StartRead(string subName, string sernum, string[] pids, int interval, Action<string, IEnumerable<ValueParam>, long> callback);
+    Task StartRead(string subName, string devid, string[] pids, int interval, Action<string, IEnumerable<ValueParam>, long> callback);
     Task StopRead(string subName);
     Task<IEnumerable<string>> GetFuncList(string devid);
     Task<DeviceTaskReply> ResetAlarms(string devid);

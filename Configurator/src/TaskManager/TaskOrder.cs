@@ -162,12 +162,12 @@ public class TaskOrder : ITaskOrder, IDisposable
         // task runs as itself even if an aggregator exists for its key.
         var groups = tickTasks.GroupBy(t => t.AgregateId, (k, v) => new { Key = k, Items = v, Aggregator = v.Count() > 1 ? GetTaskAggregator(k) : null });
 
-        var mass1 = groups.Where(e => e.Aggregator == null).SelectMany(g => g.Items);
+        var unmerged = groups.Where(e => e.Aggregator == null).SelectMany(g => g.Items);
         // Grouped tasks are replaced by whatever the aggregator's Union returns, so the original
         // items run only if Union includes them.
-        var mass2 = groups.Where(e => e.Aggregator != null).SelectMany(e => e.Aggregator.Union(e.Items));
+        var merged = groups.Where(e => e.Aggregator != null).SelectMany(e => e.Aggregator.Union(e.Items));
 
-        return mass1.Concat(mass2).Where(t => t != null);
+        return unmerged.Concat(merged).Where(t => t != null);
     }
 
     private async Task Loop()

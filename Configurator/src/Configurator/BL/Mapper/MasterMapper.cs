@@ -8,7 +8,7 @@ namespace Configurator.BL.Mapper;
 public static class MasterMapper {
     public static MasterParam Map(Configurator.BL.XMLStorage.XML.Master.XMLChannel xmlChannel) => new MasterParam() {
         Id = xmlChannel.Id,
-        Alias = xmlChannel.Alliace,
+        Alias = xmlChannel.Alias,
         IsBase = xmlChannel.IsBase,
     };
 
@@ -51,8 +51,8 @@ public static class MasterMapper {
         // Each field falls back to the same defaults on its own when only part of the block is
         // given.
         return new Enable() {
-            Expression = xmlEnable?.Expression ?? "(1==1)",
-            Vars = xmlEnable?.VarsArray ?? new List<String>()
+            Expression = xmlEnable.Expression ?? "(1==1)",
+            Vars = xmlEnable.VarsArray ?? new List<String>()
         };
     }
 

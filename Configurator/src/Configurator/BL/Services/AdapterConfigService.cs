@@ -12,10 +12,10 @@ namespace Configurator.BL.Services;
 /// </summary>
 class AdapterConfigService : IAdapterConfigurator
 {
-    ISecureSettings _secureService;
-    public AdapterConfigService(ISecureSettings secureService)
+    ISecureSettings _secureSettings;
+    public AdapterConfigService(ISecureSettings secureSettings)
     {
-        _secureService = secureService;
+        _secureSettings = secureSettings;
     }
 
     public async Task<WFConnectSettings> GetWFSettings()
@@ -74,8 +74,8 @@ class AdapterConfigService : IAdapterConfigurator
 
     private async Task<WFConnectSettings> GetOfflineWFSettings()
     {
-        string ssid = await _secureService.GetAsync("WFConnect.SSID");
-        string password = await _secureService.GetAsync("WFConnect.Password");
+        string ssid = await _secureSettings.GetAsync("WFConnect.SSID");
+        string password = await _secureSettings.GetAsync("WFConnect.Password");
         return new WFConnectSettings()
         {
             Status = AdapterStatus.NoConnect,
@@ -85,7 +85,7 @@ class AdapterConfigService : IAdapterConfigurator
     }
     private async Task SetOfflineWFSettings(WFConnectSettings sets)
     {
-        await _secureService.SetAsync("WFConnect.SSID", sets.Ssid);
-        await _secureService.SetAsync("WFConnect.Password", sets.Password);
+        await _secureSettings.SetAsync("WFConnect.SSID", sets.Ssid);
+        await _secureSettings.SetAsync("WFConnect.Password", sets.Password);
     }
 }

@@ -92,12 +92,12 @@ class AlarmService : IAlarmService
 
     private async Task<bool> SetAlarmParams(string devid)
     {
-        var alms = await _deviceService.GetMetaParams(_deviceService.GetDeviceById(devid)?.DeviceSystem);
-        if (alms == null)
+        var metaParams = await _deviceService.GetMetaParams(_deviceService.GetDeviceById(devid)?.DeviceSystem);
+        if (metaParams == null)
             return false;
         // The "as" cast gives null for items that are not MetaParam, and reading IsAlarm on those
         // throws.
-        _alarmParams = alms
+        _alarmParams = metaParams
             .Select(p => p as MetaParam)
             .Where(p => p.IsAlarm)
             .ToArray();

@@ -297,7 +297,7 @@ namespace Configurator.BL.Services
                 return null;
             }
 
-            var metaData = device?.Chanels.Select(s =>
+            var metaData = device.Chanels.Select(s =>
             {
                 // Channels without an XMLChannelConf entry yield null and stay as null items in
                 // the returned list.
@@ -338,7 +338,7 @@ namespace Configurator.BL.Services
             // The last described parameter list is kept and is used by MapParamValues to join read
             // values to their channel types.
             _params = metaData;
-            return metaData?.Select(p => p as IMetaParam).ToList();
+            return metaData.Select(p => p as IMetaParam).ToList();
         }
 
         string? GetDefaultValue(string? v)
@@ -375,12 +375,11 @@ namespace Configurator.BL.Services
                 // Enum channels carry their choices as JSON in ValueDescription; numbers given as
                 // strings are accepted.
                 var meta =  JsonSerializer.Deserialize<DeviceMetaSelectParameter?>(param.Chanel.ValueDescription, new JsonSerializerOptions() { NumberHandling = JsonNumberHandling.AllowReadingFromString });
-                var r = new DeviceMetaEnum()
+                return new DeviceMetaEnum()
                 {
                     Min=param.Chanel.Min.ToString(),
                     Selects = meta.Parameter.Items
                 };
-                return r;
             }
             return null;
         }
@@ -595,14 +594,14 @@ namespace Configurator.BL.Services
             var args = new SocketArgs
             {
                 Host = argsNet.host,
-                Port = Convert.ToInt32(argsNet.port)
+                Port = argsNet.port
             };
             return new TcpPort(args);
         }
 
-        public Task StartRead(string subName, string sernum, string[] pids, int interval, Action<string, IEnumerable<ValueParam>, long> callback)
+        public Task StartRead(string subName, string devid, string[] pids, int interval, Action<string, IEnumerable<ValueParam>, long> callback)
         {
-            var device = DeviceById(sernum);
+            var device = DeviceById(devid);
 
             if (pids == null || pids.Length == 0)
             {
@@ -623,7 +622,6 @@ namespace Configurator.BL.Services
                         Callback = (vals, a) =>
                         {
                             var now = DateTime.Now;
-                            now.ToString();
                             var res = MapParamValues(vals, now);
                             CheckRead(vals);
                             // Results are passed to the caller only when the driver supplies a
@@ -696,7 +694,7 @@ namespace Configurator.BL.Services
                         }
                     })
                     .Where(w => !string.IsNullOrEmpty(w.DeviceSystem))
-                    .ToList(); ;
+                    .ToList();
             }
             return (_devices ?? new List<IDevice?>())
                 .Join(files, d => d.DeviceInfo.DeviceSystem, f => f.DeviceSystem, (d, f) => new { d, f })
@@ -764,7 +762,7 @@ namespace Configurator.BL.Services
             _devices = null;
             _portOrder?.Dispose();
             _converter?.Dispose();
-            ((IDisposable?)_port)?.Dispose();
+            _port?.Dispose();
         }
 
         public async Task<IEnumerable<string>> GetFuncList(string devid)

@@ -164,7 +164,7 @@ namespace Configurator.BL.Services {
                 return new DeviceStoreModel() { Status = status, Store = localFiles };
             }
 
-            var upgrationFile = content.Store.Select(fileName => {
+            var serverFiles = content.Store.Select(fileName => {
                 // определяем, нужна ли ссылка на загрузку данного файла
                 FileStates states;
                 var localfile = localFiles.FirstOrDefault(l => l.DeviceSystem == fileName.Name);
@@ -187,7 +187,7 @@ namespace Configurator.BL.Services {
             var storeModel = new DeviceStoreModel {
                 Status = status,
                 Store = localFiles.Concat(
-                    upgrationFile.Where(w => w.State == FileStates.NotLoaded)
+                    serverFiles.Where(w => w.State == FileStates.NotLoaded)
                     ).ToList()
             };
             return storeModel;
@@ -224,14 +224,12 @@ namespace Configurator.BL.Services {
             }
 
             string id = _secureSettings.Id;
-            var ret = await ReadContentAsync<ServerStoreModel>(
+            var (code, content) = await ReadContentAsync<ServerStoreModel>(
                 new BaseRequest {
                     Api = $"/GetStore/{id}/{line}/{deviceSystem}",
                     Type = HttpMethod.Get,
                 }
             );
-            var code = ret.Item1;
-            var content = ret.Item2;
             if (code == HttpStatusCode.NotFound) {
                 _secureSettings.State = "1";
             }
@@ -350,7 +348,7 @@ namespace Configurator.BL.Services {
                 }
                 UriBuilder uriBuilder = new UriBuilder(r);
                 if (uriBuilder.Uri.IsDefaultPort) {
-                    uriBuilder.Port = Convert.ToInt32("8888");
+                    uriBuilder.Port = 8888;
                 }
                 uriBuilder.Path = null;
                 uriBuilder.Query = null;
@@ -456,12 +454,11 @@ namespace Configurator.BL.Services {
                             continue;
                         }
 
-                        Stream ms = null;
-                        ms =  strategy.GetXmlFileStreamByName(arcname, ".");
+                        Stream ms = strategy.GetXmlFileStreamByName(arcname, ".");
                         string publicKey = _secureSettings.LocalPub;
-                        byte[] encam = EnCript(ms, publicKey);
-                        string encamPathName = sysname +".zip.lbin";
-                        File.WriteAllBytes(Path.Combine(storagepath, encamPathName), encam);
+                        byte[] encrypted = EnCript(ms, publicKey);
+                        string encryptedName = sysname +".zip.lbin";
+                        File.WriteAllBytes(Path.Combine(storagepath, encryptedName), encrypted);
                         
                         
                     }
@@ -477,7 +474,7 @@ namespace Configurator.BL.Services {
             }
         }
 
-        private byte[] EnCript(Stream mStream, string keyO) {
+        private byte[] EnCript(Stream mStream, string publicKeyPem) {
             try {
                 using (var memoryStream = new MemoryStream()) {
                     using Aes aes = Aes.Create();
@@ -485,7 +482,7 @@ namespace Configurator.BL.Services {
                     byte[] key = aes.Key;
                     byte[] iv = aes.IV;
 
-                    byte[] encryptKey = EncriptKey(key, keyO);
+                    byte[] encryptKey = EncriptKey(key, publicKeyPem);
                     memoryStream.Write(iv, 0, iv.Length);// iv записываем первым чтоб данных аес
                     memoryStream.Write(BitConverter.GetBytes((ushort)encryptKey.Length));// затем длину ключа
                     memoryStream.Write(encryptKey, 0, encryptKey.Length);// затем ключ шифрованный
@@ -499,10 +496,10 @@ namespace Configurator.BL.Services {
                 return null;
             }
         }
-        private byte[] EncriptKey(byte[] key, string keyO) {
+        private byte[] EncriptKey(byte[] key, string publicKeyPem) {
             using (RSA rsa = RSA.Create()) {
 
-                rsa.ImportFromPem(keyO);
+                rsa.ImportFromPem(publicKeyPem);
                 return rsa.Encrypt(key, RSAEncryptionPadding.Pkcs1);
             }
         }

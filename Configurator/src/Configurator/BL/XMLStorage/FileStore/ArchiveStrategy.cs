@@ -14,8 +14,8 @@ public class ArchiveStrategy : FileStoreBase
     {
         var file = new MemoryStream(File.ReadAllBytes(filePath));
         // Only the text before the first dot is used, so "a.b.zip" gives "a".
-        var file_name = Path.GetFileName(filePath).Split('.')[0];
-        return GetXmlFileStreamByStream(file, file_name, extension);
+        var fileName = Path.GetFileName(filePath).Split('.')[0];
+        return GetXmlFileStreamByStream(file, fileName, extension);
     }
 
     public override Stream GetXmlFileStreamByStream(Stream stream, string fileName, string extension)

@@ -24,8 +24,8 @@ public class DecryptArchiveStrategy : DecoratorStrategy
     {
         // Null on any failure; the wrapped store receives that null.
         var file = DeCript(filePath);
-        var file_name = Path.GetFileName(filePath).Split('.')[0];
-        return GetXmlFileStreamByStream(file, file_name, extension);
+        var fileName = Path.GetFileName(filePath).Split('.')[0];
+        return GetXmlFileStreamByStream(file, fileName, extension);
     }
     
     public override Stream GetXmlFileStreamByStream(Stream stream, string fileName, string extension)
@@ -36,11 +36,11 @@ public class DecryptArchiveStrategy : DecoratorStrategy
     /// <summary>
     /// File layout: IV, then a 2-byte key length, then the RSA-encrypted key, then the ciphertext.
     /// </summary>
-    private MemoryStream DeCript(string fin)
+    private MemoryStream DeCript(string filePath)
     {
         try
         {
-            using var fileStream = new FileStream(fin, FileMode.Open, FileAccess.Read);
+            using var fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
             using var aes = Aes.Create();
             if(aes == null)
                 throw new Exception();
@@ -66,11 +66,10 @@ public class DecryptArchiveStrategy : DecoratorStrategy
     private byte[] GetAesKey(FileStream fileStream)
     {
         // Length is read in machine byte order. A negative value makes the array allocation throw.
-        short keyl = BitConverter.ToInt16(ReadBytes(fileStream, 2));
-        byte[] key = ReadBytes(fileStream, keyl);
+        short keyLength = BitConverter.ToInt16(ReadBytes(fileStream, 2));
+        byte[] key = ReadBytes(fileStream, keyLength);
         using (RSA rsa = RSA.Create(2048))
         {
-            rsa.ExportParameters(true);
             // Without a passphrase the PEM must be unencrypted.
             if (!string.IsNullOrEmpty(passPhrase))
             {

@@ -61,7 +61,7 @@ class LazyXML : IXMLFile
     /// <summary>
     /// Any value other than "yes" in any letter case, or a missing conf part, gives false.
     /// </summary>
-    public bool ShowAddress => Conf?.ShowAddress?.ToLower() == "yes" ? true : false;
+    public bool ShowAddress => Conf?.ShowAddress?.ToLower() == "yes";
     public IXMLParam[] Chanels => Device?.Group?.SelectMany(g=> g.Channel ?? Array.Empty<Telvodex.XMLChannel>(), (g,c) => new XMLParam() { Chanel = c, Group = g }).ToArray();
 
     /// <summary>
@@ -133,8 +133,7 @@ class LazyXML : IXMLFile
         try
         {
             var serializer = new XmlSerializer(typeof(T));
-            var instance = (T)serializer.Deserialize(stream);
-            return instance;
+            return (T)serializer.Deserialize(stream);
         }
         catch (System.Exception)
         {

@@ -72,5 +72,5 @@ public class XMLChannel
     public bool IsBase { get; set; }
 
     [XmlAttribute("alliace")]
-    public string Alliace { get; set; }
+    public string Alias { get; set; }
 }
