@@ -72,7 +72,7 @@ namespace Lorlelia.Bus.Protocol.Mercury
             {
                 _logger?.LogDebug("Запрос [ "+ buffer.ByteArrayToString() +" ]");
                 port.Send(buffer);
-                Thread.Sleep(5);
+                Thread.Sleep(END_PACKET_TIMEOUT);
             }
             catch (Lorlelia.Bus.TL.Exceptions.PortIOException ex)
             {
@@ -115,9 +115,7 @@ namespace Lorlelia.Bus.Protocol.Mercury
                 {
                     // "as" yields null if the base Execute returns another Response type, and that
                     // null is returned without retry.
-                    MercuryResponse response = Execute(port, request, timeout_ms) as MercuryResponse;
-
-                    return response;
+                    return Execute(port, request, timeout_ms) as MercuryResponse;
                 }
                 catch(Lorlelia.Bus.Protocol.Exceptions.TimeoutException){ continue; }
                 catch(Lorlelia.Bus.Protocol.Exceptions.CRCException){ continue; }

@@ -37,7 +37,7 @@ namespace Lorlelia.Bus.Protocol.ModBus
             {
                 _logger?.LogDebug("Запрос [ "+buffer.ByteArrayToString() +" ]");
                 port.Send(buffer);
-                Thread.Sleep(5);
+                Thread.Sleep(END_PACKET_TIMEOUT);
             }
             catch (Lorlelia.Bus.TL.Exceptions.PortIOException ex)
             {
