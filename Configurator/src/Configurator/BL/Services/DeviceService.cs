@@ -48,7 +48,7 @@ namespace Configurator.BL.Services
         private List<MetaParam>? _params;
         private CancellationTokenSource _cts;
 
-        private ILoggerFactory _lf;
+        private ILoggerFactory _loggerFactory;
         private ILogger _logger;
 
         private IDriverStoreService _driverStoreService;
@@ -69,7 +69,7 @@ namespace Configurator.BL.Services
 
         public DeviceService(ILoggerFactory loggerFactory, IDriverStoreService ds)
         {
-            _lf = loggerFactory;
+            _loggerFactory = loggerFactory;
             _driverStoreService = ds;
             _logger = loggerFactory.CreateLogger<DeviceService>();
         }
@@ -160,7 +160,7 @@ namespace Configurator.BL.Services
             _converter = new BRS485Converter()
             {
                 Port = _port,
-                LoggerFactory = _lf
+                LoggerFactory = _loggerFactory
             };
             if (!_converter.Initialize())
             {
@@ -199,7 +199,7 @@ namespace Configurator.BL.Services
                 .GroupBy(k => k.DeviceSystem)
                 .ToDictionary(k => k.Key, v => v.First());
 
-            EventHandler<StartScanArgs> ss = (e, a) =>
+            EventHandler<StartScanArgs> onStart = (e, a) =>
             {
                 ScanEvent.Invoke(this, new ScanEventArgs()
                 {
@@ -207,7 +207,7 @@ namespace Configurator.BL.Services
                     Address = a.Adress,
                 });
             };
-            EventHandler<ScanResaultArgs> sr = (e, a) =>
+            EventHandler<ScanResaultArgs> onResult = (e, a) =>
             {
                 ScanEvent.Invoke(this, new ScanEventArgs()
                 {
@@ -220,8 +220,8 @@ namespace Configurator.BL.Services
             // ScanEvent without a null check.
             if (ScanEvent != null)
             {
-                _converter.StartScanEvent += ss;
-                _converter.ScanResaultEvent += sr;
+                _converter.StartScanEvent += onStart;
+                _converter.ScanResaultEvent += onResult;
             }
 
             try
@@ -230,14 +230,10 @@ namespace Configurator.BL.Services
                 // converter for 247 addresses.
                 await Task.Run(() => _devices = _converter?.Discovery(start, end - start + 1, token).ToList(), token);
             }
-            catch (Exception)
-            {
-                throw;
-            }
             finally
             {
-                _converter.StartScanEvent -= ss;
-                _converter.ScanResaultEvent -= sr;
+                _converter.StartScanEvent -= onStart;
+                _converter.ScanResaultEvent -= onResult;
             }
 
             return _devices.Select(d => GetDeviceInfo(d, files)).ToList();
